@@ -37,7 +37,7 @@ public class SquareBehaviourScript : MonoBehaviour
         mat = renderer.sharedMaterial;
         if (selected)
         {
-            if (square.Colour == ChessEngine.Model.PlayerColour.White)
+            if (square.Colour == ChessEngine.Model.Player.PlayerColour.White)
             {
                 renderer.material = parent.matWhiteSelected;
             }
@@ -48,7 +48,7 @@ public class SquareBehaviourScript : MonoBehaviour
         }
         if (forbiden)
         {
-            if (square.Colour == ChessEngine.Model.PlayerColour.White)
+            if (square.Colour == ChessEngine.Model.Player.PlayerColour.White)
             {
                 renderer.material = parent.matWhiteForbiden;
             }
@@ -114,7 +114,7 @@ public class SquareBehaviourScript : MonoBehaviour
                 selected = value;
                 if (value)
                 {
-                    if(	square.Colour==ChessEngine.Model.PlayerColour.White)
+                    if(	square.Colour==ChessEngine.Model.Player.PlayerColour.White)
                     {
                         renderer.material = parent.matWhiteSelected;
                     }
@@ -146,7 +146,7 @@ public class SquareBehaviourScript : MonoBehaviour
                 forbiden = value;
                 if (value)
                 {
-                    if (square.Colour == ChessEngine.Model.PlayerColour.White)
+                    if (square.Colour == ChessEngine.Model.Player.PlayerColour.White)
                     {
                         renderer.material = parent.matWhiteForbiden;
                     }
