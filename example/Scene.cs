@@ -20,6 +20,8 @@ public static class Scene
         Host.Clear();
         GameObject root = new GameObject("Chess");
         ChessManager manager = root.AddComponent<ChessManager>();
+        // as the scene holds it: the frames before StartChess end no resume
+        manager.resumed = true;
 
         GameObject board = new GameObject("Squares");
         board.transform.parent = root.transform;
