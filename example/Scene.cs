@@ -132,31 +132,26 @@ public static class Scene
         {
             return false;
         }
+        for (int file = 0; file < 8; file++)
+        {
+            for (int rank = 0; rank < 8; rank++)
+            {
+                Piece piece = Board.GetPiece(file, rank);
+                if (piece != null && manager.Pieces[piece.IdentifierCode].transform.position != manager.Squares[Board.GetSquare(file, rank).Name].transform.position)
+                {
+                    return false;
+                }
+            }
+        }
         foreach (GameObject piece in manager.Pieces.Values)
         {
-            Piece model = piece.GetComponent<PieceBehaviourScript>().Piece;
-            if (!model.IsInPlay ? Math.Abs(piece.transform.position.x) < 8 : model.IsInPlay && piece.transform.position != manager.Squares[SquareOf(model)].transform.position)
+            if (!piece.GetComponent<PieceBehaviourScript>().Piece.IsInPlay && Math.Abs(piece.transform.position.x) < 8)
             {
                 return false;
             }
         }
         Player player = Game.PlayerToPlay;
         return !player.Brain.IsThinking && (player.Intellegence == Player.PlayerIntellegenceNames.Human || player.Status == Player.PlayerStatusNames.InCheckMate || player.Status == Player.PlayerStatusNames.InStalemate);
-    }
-
-    private static string SquareOf(Piece piece)
-    {
-        for (int file = 0; file < 8; file++)
-        {
-            for (int rank = 0; rank < 8; rank++)
-            {
-                if (Board.GetPiece(file, rank) == piece)
-                {
-                    return Board.GetSquare(file, rank).Name;
-                }
-            }
-        }
-        return null;
     }
 
     /// <summary>
