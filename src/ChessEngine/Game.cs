@@ -127,7 +127,6 @@ namespace ChessEngine.Model
                 if (move.PieceCaptured != null)
                 {
                     move.PieceCaptured.Square.Piece = null;
-                    move.PieceCaptured.Square = null;
                     move.PieceCaptured.IsInPlay = false;
                     PlayerToPlay.CapturedEnemyPieces.Add(move.PieceCaptured);
                 }
@@ -174,9 +173,7 @@ namespace ChessEngine.Model
                 MoveRook(move, true);
                 if (move.PieceCaptured != null)
                 {
-                    Square square = move.Name == Move.MoveNames.EnPassent ? Board.GetSquare(move.To.File, move.From.Rank) : move.To;
-                    square.Piece = move.PieceCaptured;
-                    move.PieceCaptured.Square = square;
+                    move.PieceCaptured.Square.Piece = move.PieceCaptured;
                     move.PieceCaptured.IsInPlay = true;
                     move.Piece.Player.CapturedEnemyPieces.Remove(move.PieceCaptured);
                 }

@@ -51,7 +51,7 @@ namespace ChessEngine.Model
         public bool IsInPlay { get; internal set; }
 
         /// <summary>
-        /// The square the piece stands on; null once captured.
+        /// The square the piece stands on; once captured, the square it was taken on.
         /// </summary>
         internal Square Square { get; set; }
 
