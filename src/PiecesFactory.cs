@@ -244,13 +244,14 @@ public class PiecesFactory : MonoBehaviour
             }
 
             // Mesh set 4 uses its own materials and a box collider. Pieces of the colour opposite
-            // the current camera side are turned 180° to face it.
+            // the current camera side are turned 180° to face it, unless set 4 has already turned
+            // them.
             if (meshID == 4)
             {
                 pieces[(Piece.PieceIdentifierCodes)pieceID].GetComponent<PieceBehaviourScript>().SetMaterial(meshs[meshID].materials);
-                if(((currentCamera == CameraBehaviourScript.CameraNames.White_Camera || currentCamera == CameraBehaviourScript.CameraNames.White_Camera_Ortho || currentCamera == CameraBehaviourScript.CameraNames.White_Top_Camera_Perspec || currentCamera == CameraBehaviourScript.CameraNames.White_Top_Camera_Ortho) && (pieceID > ChessConstants.COUNT_PIECES_PER_PLAYER - 1)) ||
+                if(isAlreadyAdjusted && (((currentCamera == CameraBehaviourScript.CameraNames.White_Camera || currentCamera == CameraBehaviourScript.CameraNames.White_Camera_Ortho || currentCamera == CameraBehaviourScript.CameraNames.White_Top_Camera_Perspec || currentCamera == CameraBehaviourScript.CameraNames.White_Top_Camera_Ortho) && (pieceID > ChessConstants.COUNT_PIECES_PER_PLAYER - 1)) ||
                     ((currentCamera == CameraBehaviourScript.CameraNames.Black_Camera || currentCamera == CameraBehaviourScript.CameraNames.Black_Camera_Ortho || currentCamera == CameraBehaviourScript.CameraNames.Black_Top_Camera_Perspec || currentCamera == CameraBehaviourScript.CameraNames.Black_Top_Camera_Ortho) && (pieceID < ChessConstants.COUNT_PIECES_PER_PLAYER))
-                    )
+                    ))
                     pieces[(Piece.PieceIdentifierCodes)pieceID].transform.Rotate(new Vector3(0, 180, 0));
 
                 pieces[(Piece.PieceIdentifierCodes)pieceID].GetComponent<BoxCollider>().enabled = true;

@@ -26,6 +26,8 @@ public class PiecesFactoryTests
         Assert.All(pieces, p => Assert.Equal(180, p.transform.eulerAngles.y));
         Assert.True(queen.GetComponent<BoxCollider>().enabled);
         Assert.False(queen.GetComponent<CapsuleCollider>().enabled);
+        black.SetMesh(4);
+        Assert.All(pieces, p => Assert.Equal(180, p.transform.eulerAngles.y));
 
         black.NextMesh();
         Assert.Equal("Queen0", queen.GetComponent<MeshFilter>().mesh.name);
