@@ -125,9 +125,9 @@ public class SquareBehaviourScript : MonoBehaviour
                 }
                 else
                 {
-                    // Clearing either highlight restores the base material, even if the other
-                    // highlight is still set.
-                    renderer.material = mat;
+                    // Clearing either highlight restores the base material, with the other
+                    // highlight on top while it is still set.
+                    SetMaterial(mat);
                 }
             }
         }
@@ -157,7 +157,7 @@ public class SquareBehaviourScript : MonoBehaviour
                 }
                 else
                 {
-                    renderer.material = mat;
+                    SetMaterial(mat);
                 }
             }
         }
