@@ -1079,10 +1079,7 @@ public class ChessManager : MonoBehaviour
 					// check for promotion by changing the Representations meshes back to pawns
 					if ((piece.Piece.Name == Piece.PieceNames.Pawn) && (!piece.tag.Contains ("Pawn"))) {
 						piece.GetComponent<MeshFilter> ().mesh = this.meshPawn;
-						// The pawn tag is only restored from a queen; other promoted tags stay as
-						// they are.
-						if (piece.tag.Contains ("Queen"))
-							piece.tag = "Pawn";
+						piece.tag = "Pawn";
 					}
 				}
 			}
