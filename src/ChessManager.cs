@@ -718,11 +718,10 @@ public class ChessManager : MonoBehaviour
                                             // stockfish string
                                             string commands = "startpos moves";
                                             // The whole game is replayed from the start position
-                                            // each time. Promotions are always sent as queen, so
-                                            // any under-promotion is given to the engine as a
-                                            // queen.
+                                            // each time. A promotion is sent with the letter of
+                                            // its piece.
                                             foreach (Move move in Game.MoveHistory)
-                                                commands += " " + move.From.Name + move.To.Name + (move.IsPromotion() ? "q" : string.Empty);
+                                                commands += " " + move.From.Name + move.To.Name + (move.IsPromotion() ? "qrbn"[move.Name - Move.MoveNames.PawnPromotionQueen].ToString() : string.Empty);
                                             // startpos
                                             this.pos = new StockFish.Position("rnbqkbnr/pppppppp/8/8/8/8/PPPPPPPP/RNBQKBNR w KQkq - 0 1", 0, Engine.Threads.main());
                                             // moves
@@ -874,10 +873,9 @@ public class ChessManager : MonoBehaviour
 				if (StockFish.Search.BestMove != "(none)") {
 					// get squares
 					string from = StockFish.Search.BestMove.Substring(0, 2);
-					// Only the from and to squares are read. A promotion letter in the fifth
-					// character is ignored, so promotion depends on the first legal move to that
-					// square.
+					// A promotion letter in the fifth character picks the promoted piece.
 					string to = StockFish.Search.BestMove.Substring(2, 2);
+					string promotion = StockFish.Search.BestMove.Substring(4);
 					ChessEngine.Model.Square squareFrom = Board.GetSquare (from);
 					ChessEngine.Model.Square squareTo = Board.GetSquare (to);
 					if (squareFrom != null && squareFrom.Piece != null && squareTo != null) {
@@ -890,7 +888,7 @@ public class ChessManager : MonoBehaviour
 						// Stockfish's choice is matched against this engine's own legal moves, so
 						// only a move this engine accepts is played.
 						foreach (ChessEngine.Model.Move moved in tempMoves) {
-							if (moved.To == squareTo) {
+							if (moved.To == squareTo && (!moved.IsPromotion() || "qrbn".IndexOf(promotion) == moved.Name - Move.MoveNames.PawnPromotionQueen)) {
 								Game.MakeAMove (moved.Name, moved.Piece, moved.To);
 								foundMove = true;
 								break;
