@@ -32,9 +32,9 @@ public class PiecesFactory : MonoBehaviour
         public Material[] materials;
     }
 
-    public PiecesFactory.PiecePrefabs piecePrefabs;
+    public PiecePrefabs piecePrefabs;
     public Material[] material;
-    public PiecesFactory.PieceMeshs[] meshs;
+    public PieceMeshs[] meshs;
     public int meshID;
 
     private Dictionary<Piece.PieceIdentifierCodes, GameObject> pieces;
@@ -96,7 +96,7 @@ public class PiecesFactory : MonoBehaviour
                 {
                     case 0:
                     case 16:
-                        pieces[(Piece.PieceIdentifierCodes)pieceID] = Instantiate(piecePrefabs.rook) as GameObject;
+                        pieces[(Piece.PieceIdentifierCodes)pieceID] = Instantiate(piecePrefabs.rook);
                         pieces[(Piece.PieceIdentifierCodes)pieceID].transform.position = new Vector3(x, 0, y);
                         pieces[(Piece.PieceIdentifierCodes)pieceID].name = side + "Rook" + colour[pieceID];
                         pieces[(Piece.PieceIdentifierCodes)pieceID].GetComponent<MeshFilter>().mesh = meshs[meshID].rook;
@@ -108,7 +108,7 @@ public class PiecesFactory : MonoBehaviour
                     case 1:
                     case 17:
                         x = x + 2;
-                        pieces[(Piece.PieceIdentifierCodes)pieceID] = Instantiate(piecePrefabs.knight) as GameObject;
+                        pieces[(Piece.PieceIdentifierCodes)pieceID] = Instantiate(piecePrefabs.knight);
                         pieces[(Piece.PieceIdentifierCodes)pieceID].transform.position = new Vector3(x, 0, y);
                         pieces[(Piece.PieceIdentifierCodes)pieceID].name = side + "Knight" + colour[pieceID];
                         pieces[(Piece.PieceIdentifierCodes)pieceID].GetComponent<MeshFilter>().mesh = meshs[meshID].knight;
@@ -120,7 +120,7 @@ public class PiecesFactory : MonoBehaviour
                     case 2:
                     case 18:
                         x = x + 4;
-                        pieces[(Piece.PieceIdentifierCodes)pieceID] = Instantiate(piecePrefabs.bishop) as GameObject;
+                        pieces[(Piece.PieceIdentifierCodes)pieceID] = Instantiate(piecePrefabs.bishop);
                         pieces[(Piece.PieceIdentifierCodes)pieceID].transform.position = new Vector3(x, 0, y);
                         pieces[(Piece.PieceIdentifierCodes)pieceID].name = side + "Bishop" + colour[pieceID];
                         pieces[(Piece.PieceIdentifierCodes)pieceID].GetComponent<MeshFilter>().mesh = meshs[meshID].bishop;
@@ -132,7 +132,7 @@ public class PiecesFactory : MonoBehaviour
                     case 3:
                     case 19:
                         x = x + 6;
-                        pieces[(Piece.PieceIdentifierCodes)pieceID] = Instantiate(piecePrefabs.queen) as GameObject;
+                        pieces[(Piece.PieceIdentifierCodes)pieceID] = Instantiate(piecePrefabs.queen);
                         pieces[(Piece.PieceIdentifierCodes)pieceID].transform.position = new Vector3(x, 0, y);
                         pieces[(Piece.PieceIdentifierCodes)pieceID].name = side + "Queen" + colour[pieceID];
                         pieces[(Piece.PieceIdentifierCodes)pieceID].GetComponent<MeshFilter>().mesh = meshs[meshID].queen;
@@ -140,7 +140,7 @@ public class PiecesFactory : MonoBehaviour
                     case 4:
                     case 20:
                         x = x + 8;
-                        pieces[(Piece.PieceIdentifierCodes)pieceID] = Instantiate(piecePrefabs.king) as GameObject;
+                        pieces[(Piece.PieceIdentifierCodes)pieceID] = Instantiate(piecePrefabs.king);
                         pieces[(Piece.PieceIdentifierCodes)pieceID].transform.position = new Vector3(x, 0, y);
                         pieces[(Piece.PieceIdentifierCodes)pieceID].name = side + "King" + colour[pieceID];
                         pieces[(Piece.PieceIdentifierCodes)pieceID].GetComponent<MeshFilter>().mesh = meshs[meshID].king;
@@ -162,7 +162,7 @@ public class PiecesFactory : MonoBehaviour
                     x = -7 + 2 * (pieceID - 24);
                     y = 5;
                 }
-                pieces[(Piece.PieceIdentifierCodes)pieceID] = Instantiate(piecePrefabs.pawn) as GameObject;
+                pieces[(Piece.PieceIdentifierCodes)pieceID] = Instantiate(piecePrefabs.pawn);
                 pieces[(Piece.PieceIdentifierCodes)pieceID].transform.position = new Vector3(x, 0, y);
                 pieces[(Piece.PieceIdentifierCodes)pieceID].name = side + "Pawn" + colour[pieceID];
                 pieces[(Piece.PieceIdentifierCodes)pieceID].GetComponent<MeshFilter>().mesh = meshs[meshID].pawn;
@@ -291,7 +291,7 @@ public class PiecesFactory : MonoBehaviour
         set
         {
             // the pieces are only flipped when the color between the cameras changes
-            if (System.Math.Abs(currentCamera - value) % 2 == 1)
+            if (Math.Abs(currentCamera - value) % 2 == 1)
             {
                 AdjustRotation();
             }
