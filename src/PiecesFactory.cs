@@ -67,7 +67,7 @@ public class PiecesFactory : MonoBehaviour
         string side = white ? "White_" : "Black_";
         // Name suffixes are indexed by piece id, so the array must keep one entry per id for both
         // sides.
-        string[] colour = { "_B", "_W", "_B", "_W", "_B", "_W", "_B", "_W", "_a", "_b", "_c", "_d", "_e", "_f", "_g", "_h", "_W", "_B", "_W", "_B", "_W", "_B", "_W", "_B", "_a", "_b", "_c", "_d", "_e", "_f", "_g", "_h" };
+        string[] nameSuffix = { "_B", "_W", "_B", "_W", "_B", "_W", "_B", "_W", "_a", "_b", "_c", "_d", "_e", "_f", "_g", "_h", "_W", "_B", "_W", "_B", "_W", "_B", "_W", "_B", "_a", "_b", "_c", "_d", "_e", "_f", "_g", "_h" };
         pieces = new Dictionary<Piece.PieceIdentifierCodes, GameObject>();
 
         for (int pieceID = start; pieceID < end; pieceID++)
@@ -98,7 +98,7 @@ public class PiecesFactory : MonoBehaviour
                     case 16:
                         pieces[(Piece.PieceIdentifierCodes)pieceID] = Instantiate(piecePrefabs.rook);
                         pieces[(Piece.PieceIdentifierCodes)pieceID].transform.position = new Vector3(x, 0, y);
-                        pieces[(Piece.PieceIdentifierCodes)pieceID].name = side + "Rook" + colour[pieceID];
+                        pieces[(Piece.PieceIdentifierCodes)pieceID].name = side + "Rook" + nameSuffix[pieceID];
                         pieces[(Piece.PieceIdentifierCodes)pieceID].GetComponent<MeshFilter>().mesh = meshs[meshID].rook;
                         break;
                     case 7:
@@ -110,7 +110,7 @@ public class PiecesFactory : MonoBehaviour
                         x = x + 2;
                         pieces[(Piece.PieceIdentifierCodes)pieceID] = Instantiate(piecePrefabs.knight);
                         pieces[(Piece.PieceIdentifierCodes)pieceID].transform.position = new Vector3(x, 0, y);
-                        pieces[(Piece.PieceIdentifierCodes)pieceID].name = side + "Knight" + colour[pieceID];
+                        pieces[(Piece.PieceIdentifierCodes)pieceID].name = side + "Knight" + nameSuffix[pieceID];
                         pieces[(Piece.PieceIdentifierCodes)pieceID].GetComponent<MeshFilter>().mesh = meshs[meshID].knight;
                         break;
                     case 6:
@@ -122,7 +122,7 @@ public class PiecesFactory : MonoBehaviour
                         x = x + 4;
                         pieces[(Piece.PieceIdentifierCodes)pieceID] = Instantiate(piecePrefabs.bishop);
                         pieces[(Piece.PieceIdentifierCodes)pieceID].transform.position = new Vector3(x, 0, y);
-                        pieces[(Piece.PieceIdentifierCodes)pieceID].name = side + "Bishop" + colour[pieceID];
+                        pieces[(Piece.PieceIdentifierCodes)pieceID].name = side + "Bishop" + nameSuffix[pieceID];
                         pieces[(Piece.PieceIdentifierCodes)pieceID].GetComponent<MeshFilter>().mesh = meshs[meshID].bishop;
                         break;
                     case 5:
@@ -134,7 +134,7 @@ public class PiecesFactory : MonoBehaviour
                         x = x + 6;
                         pieces[(Piece.PieceIdentifierCodes)pieceID] = Instantiate(piecePrefabs.queen);
                         pieces[(Piece.PieceIdentifierCodes)pieceID].transform.position = new Vector3(x, 0, y);
-                        pieces[(Piece.PieceIdentifierCodes)pieceID].name = side + "Queen" + colour[pieceID];
+                        pieces[(Piece.PieceIdentifierCodes)pieceID].name = side + "Queen" + nameSuffix[pieceID];
                         pieces[(Piece.PieceIdentifierCodes)pieceID].GetComponent<MeshFilter>().mesh = meshs[meshID].queen;
                         break;
                     case 4:
@@ -142,7 +142,7 @@ public class PiecesFactory : MonoBehaviour
                         x = x + 8;
                         pieces[(Piece.PieceIdentifierCodes)pieceID] = Instantiate(piecePrefabs.king);
                         pieces[(Piece.PieceIdentifierCodes)pieceID].transform.position = new Vector3(x, 0, y);
-                        pieces[(Piece.PieceIdentifierCodes)pieceID].name = side + "King" + colour[pieceID];
+                        pieces[(Piece.PieceIdentifierCodes)pieceID].name = side + "King" + nameSuffix[pieceID];
                         pieces[(Piece.PieceIdentifierCodes)pieceID].GetComponent<MeshFilter>().mesh = meshs[meshID].king;
                         break;
                 }
@@ -164,7 +164,7 @@ public class PiecesFactory : MonoBehaviour
                 }
                 pieces[(Piece.PieceIdentifierCodes)pieceID] = Instantiate(piecePrefabs.pawn);
                 pieces[(Piece.PieceIdentifierCodes)pieceID].transform.position = new Vector3(x, 0, y);
-                pieces[(Piece.PieceIdentifierCodes)pieceID].name = side + "Pawn" + colour[pieceID];
+                pieces[(Piece.PieceIdentifierCodes)pieceID].name = side + "Pawn" + nameSuffix[pieceID];
                 pieces[(Piece.PieceIdentifierCodes)pieceID].GetComponent<MeshFilter>().mesh = meshs[meshID].pawn;
 
             }
