@@ -224,7 +224,7 @@ public class PieceBehaviourScript : MonoBehaviour
                     }
                 }
             }
-            else if ((int)piece.Player.Intellegence==0 && piece.Player==Game.PlayerToPlay)
+            else if (piece.Player.Intellegence == Player.PlayerIntellegenceNames.Human && piece.Player==Game.PlayerToPlay)
             {
                 PieceBehaviourScript[] pieces = piecesBehaviour.GetComponentsInChildren<PieceBehaviourScript>();
                 for (int i = 0; i < pieces.Length; i++)
