@@ -417,17 +417,15 @@ public class PieceBehaviourScript : MonoBehaviour
             
             for (int i = 0; i < possibleMoves.Count; i++)
             {
-                string squareKey = possibleMoves[i].To.Name;
                 // Squares are looked up by the target square's name. Every move target must have
                 // an entry.
-                GameObject targetSquare = piecesBehaviour.GetComponentInParent<ChessManager>().Squares[squareKey];
+                GameObject targetSquare = piecesBehaviour.GetComponentInParent<ChessManager>().Squares[possibleMoves[i].To.Name];
                 targetSquare.GetComponent<SquareBehaviourScript>().Selected = true;
             }
 
             for (int i = 0; i < forbidenMoves.Count; i++)
             {
-                string squareKey = forbidenMoves[i].To.Name;
-                GameObject targetSquare = piecesBehaviour.GetComponentInParent<ChessManager>().Squares[squareKey];
+                GameObject targetSquare = piecesBehaviour.GetComponentInParent<ChessManager>().Squares[forbidenMoves[i].To.Name];
                 targetSquare.GetComponent<SquareBehaviourScript>().Forbiden = true;
             }
 
@@ -441,8 +439,7 @@ public class PieceBehaviourScript : MonoBehaviour
         {
             for (int i = 0; i < possibleMoves.Count; i++)
             {
-                string squareKey = possibleMoves[i].To.Name;
-                GameObject targetSquare = piecesBehaviour.GetComponentInParent<ChessManager>().Squares[squareKey];
+                GameObject targetSquare = piecesBehaviour.GetComponentInParent<ChessManager>().Squares[possibleMoves[i].To.Name];
                 targetSquare.GetComponent<SquareBehaviourScript>().Selected = false;
             }
             // The lists are set to null so the next show regenerates them from the current
@@ -450,8 +447,7 @@ public class PieceBehaviourScript : MonoBehaviour
             possibleMoves = null;
             for (int i = 0; i < forbidenMoves.Count; i++)
             {
-                string squareKey = forbidenMoves[i].To.Name;
-                GameObject targetSquare = piecesBehaviour.GetComponentInParent<ChessManager>().Squares[squareKey];
+                GameObject targetSquare = piecesBehaviour.GetComponentInParent<ChessManager>().Squares[forbidenMoves[i].To.Name];
                 targetSquare.GetComponent<SquareBehaviourScript>().Forbiden = false;
             }
             forbidenMoves = null;
