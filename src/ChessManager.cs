@@ -734,7 +734,7 @@ public class ChessManager : MonoBehaviour
                                                 * Game.DifficultyLevel / 16;
                                             // restricted dummy level
                                             if (this.Dummies)
-                                                time = time * Math.Ceiling((decimal)Game.DifficultyLevel * 1.25m) / 40;
+                                                time = time * Math.Ceiling(Game.DifficultyLevel * 1.25m) / 40;
 
                                             // restricted number of moves on current clock time
                                             time = time / Game.ClockMaxMoves;
@@ -762,7 +762,7 @@ public class ChessManager : MonoBehaviour
                                 else
                                 {
                                     // Time.deltaTime is in seconds, matching thinkingTime.
-                                    this.stockfishThinkingTime += Convert.ToDouble(Time.deltaTime);
+                                    this.stockfishThinkingTime += Time.deltaTime;
 
                                     // Watchdog: a search that overruns its expected time is marked
                                     // as failed, so the next frame falls back to the built-in AI
@@ -1142,7 +1142,7 @@ public class ChessManager : MonoBehaviour
         // Difficulty maps to skill by ceil(level*1.25): level 16 gives 20 and level 4 gives 5.
         // MultiPV is then 7 - floor(skill/5), giving 6 at skill 5 and 3 at skill 20, where 2 more
         // are taken off.
-        this.stockFishLevel = Math.Ceiling((decimal)Game.DifficultyLevel * 1.25m);
+        this.stockFishLevel = Math.Ceiling(Game.DifficultyLevel * 1.25m);
         this.stockFishMultiPV = 7 - Math.Floor(this.stockFishLevel / 5);
         if (this.stockFishLevel == 20)
             this.stockFishMultiPV -= 2;
