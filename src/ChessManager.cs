@@ -168,7 +168,7 @@ public class ChessManager : MonoBehaviour
 	public Mesh meshRook;
 	public Mesh meshPawn;
 
-	private bool eofg; // end of game
+	private bool endOfGame;
 
 	// stockfish
 	StockFish.Engine stockFishEngine;
@@ -529,7 +529,7 @@ public class ChessManager : MonoBehaviour
 						   this.whiteKing.GetComponent <PieceBehaviourScript>().InCheckMate = true;
 					    // Checkmate freezes the AI loop and blocks undo until a new game or resume
 					    // clears this flag.
-					    eofg = true; // end of game                        
+					    endOfGame = true;
                         break;
                     }
 				    default: {
@@ -554,7 +554,7 @@ public class ChessManager : MonoBehaviour
                             this.whiteKing.GetComponent<PieceBehaviourScript>().InCheckMate = true;
                         else
                             this.blackKing.GetComponent<PieceBehaviourScript>().InCheckMate = true;
-                        eofg = true; // end of game
+                        endOfGame = true;
                         break;
                     }
                     default: {
@@ -670,7 +670,7 @@ public class ChessManager : MonoBehaviour
                         //Unity engine race condition issue
                         if (!Game.PlayerToPlay.Brain.IsThinking
                             && count == Game.MoveHistory.Count
-                            && !eofg
+                            && !endOfGame
                             && undoMove == null)
                         {
                             if (this.Stockfish)
@@ -856,7 +856,7 @@ public class ChessManager : MonoBehaviour
 		// Both kings are shown in check as the stalemate marker.
 		blackKing.GetComponent <PieceBehaviourScript>().InCheck = true;
 		whiteKing.GetComponent <PieceBehaviourScript>().InCheck = true;
-		eofg = true;
+		endOfGame = true;
 	}
 
 	/// <summary>
@@ -992,7 +992,7 @@ public class ChessManager : MonoBehaviour
 	public int UndoMove() {
 		int pieceIdCode = -1;
 		// Undo needs at least one animated move and is blocked after the game has ended.
-		if (this.count >= 1 && !this.eofg) {
+		if (this.count >= 1 && !this.endOfGame) {
 			// the representation one will do in its next iteration...
 			Game.UndoMove();
 			// check to see if another piece need to be resurrected
@@ -1052,7 +1052,7 @@ public class ChessManager : MonoBehaviour
         if (this.resumed)
             this.SetStockFishLevel();
 
-		this.eofg = false;
+		this.endOfGame = false;
 		this.count = 0;
 		this.undoCount = 0;
 		this.onMove = false;
@@ -1308,18 +1308,18 @@ public class ChessManager : MonoBehaviour
 	/// Ends the game
 	/// </summary>
 	public void StopGame() {
-		this.eofg = true;
+		this.endOfGame = true;
 	}
 
 	/// <summary>
 	/// Load old saved games to resume them
 	/// </summary>
 	public void ResumeGame() {
-		this.eofg = false;
+		this.endOfGame = false;
 		// The game stays over if the loaded position already has either side checkmated or
 		// stalemated.
 		if (Game.PlayerBlack.Status == Player.PlayerStatusNames.InCheckMate || Game.PlayerBlack.Status == Player.PlayerStatusNames.InStalemate || Game.PlayerWhite.Status == Player.PlayerStatusNames.InCheckMate || Game.PlayerWhite.Status == Player.PlayerStatusNames.InStalemate) {
-			this.eofg = true;
+			this.endOfGame = true;
 		}
 	}
 	#endregion
