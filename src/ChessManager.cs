@@ -876,18 +876,18 @@ public class ChessManager : MonoBehaviour
 					// A promotion letter in the fifth character picks the promoted piece.
 					string to = StockFish.Search.BestMove.Substring(2, 2);
 					string promotion = StockFish.Search.BestMove.Substring(4);
-					ChessEngine.Model.Square squareFrom = Board.GetSquare (from);
-					ChessEngine.Model.Square squareTo = Board.GetSquare (to);
+					Square squareFrom = Board.GetSquare (from);
+					Square squareTo = Board.GetSquare (to);
 					if (squareFrom != null && squareFrom.Piece != null && squareTo != null) {
 						// get list of legal moves for the piece
-						ChessEngine.Model.Moves tempMoves = new Moves ();
-						squareFrom.Piece.GenerateLegalMoves (tempMoves);
+						Moves legalMoves = new Moves ();
+						squareFrom.Piece.GenerateLegalMoves (legalMoves);
 
 						// find the legal move matching stockfish's choice
 						bool foundMove = false;
 						// Stockfish's choice is matched against this engine's own legal moves, so
 						// only a move this engine accepts is played.
-						foreach (ChessEngine.Model.Move moved in tempMoves) {
+						foreach (Move moved in legalMoves) {
 							if (moved.To == squareTo && (!moved.IsPromotion() || "qrbn".IndexOf(promotion) == moved.Name - Move.MoveNames.PawnPromotionQueen)) {
 								Game.MakeAMove (moved.Name, moved.Piece, moved.To);
 								foundMove = true;
