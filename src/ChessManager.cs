@@ -1087,10 +1087,9 @@ public class ChessManager : MonoBehaviour
 		for(int i = 0; i < 8; i++) {
 			for(int j = 0; j < 8; j++) {
 				Square square = Board.GetSquare(i, j);
-				string squareId = "Square_" + square.Name;
 				// Each square object must exist in the scene as "Square_" plus its square name, or
 				// the next line fails.
-				this.aSquare = GameObject.Find(squareId);
+				this.aSquare = GameObject.Find("Square_" + square.Name);
 
 				this.aSquare.GetComponent <SquareBehaviourScript>().Square = square;
 				this.aSquare.GetComponent <SquareBehaviourScript>().Selected = false;
