@@ -123,12 +123,12 @@ public static class Scene
     }
 
     /// <summary>
-    /// Still: every piece object stands where the engine has it, the captured ones aside, and a
-    /// human is to play or the game is over.
+    /// Still: the replay of a resumed game has ended, every piece object stands where the engine
+    /// has it, the captured ones aside, and a human is to play or the game is over.
     /// </summary>
     public static bool IsStill(ChessManager manager)
     {
-        if (manager.Pieces == null)
+        if (manager.Pieces == null || !manager.resumed)
         {
             return false;
         }

@@ -37,14 +37,14 @@ public class ChessManagerTests
     {
         ChessManager manager = Table.Start();
         manager.StartNewGame(5, Player.PlayerIntellegenceNames.Human, Player.PlayerIntellegenceNames.Human);
-        Table.Taps(manager, "e2e4", "d7d5", "e4d5");
+        Table.Taps(manager, "e2e4", "d7d5", "e4d5", "g8f6");
 
         manager = Scene.Build();
         Host.Frame();
         Game.BackupGamePath = Table.BackupPath;
         manager.StartChess();
         Assert.All(manager.GetComponentsInChildren<PiecesBehaviourScript>(), pieces => Assert.Equal(100, pieces.Speed));
-        Assert.Equal(3, Game.MoveHistory.Count);
+        Assert.Equal(4, Game.MoveHistory.Count);
         Assert.Equal(5, Game.DifficultyLevel);
         Assert.Equal(5, Game.MaximumSearchDepth);
         Assert.Equal(TimeSpan.FromMinutes(10), Game.ClockTime);
